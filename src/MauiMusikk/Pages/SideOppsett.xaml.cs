@@ -1,0 +1,9 @@
+namespace MauiMusikk.Pages;
+
+public partial class SideOppsett : ContentPage
+{
+	public SideOppsett()
+	{
+		InitializeComponent();
+	}
+}
