@@ -13,3 +13,23 @@ public interface IPdfService
     Task UpdateAnnotationsAsync(PdfInfo pdf, string annotationJson);
     Task<PdfInfo?> GetByIdAsync(int id);
 }
+
+// IPdfService over the PDF store (AppDbContext, pdfdata.db)
+public class PdfService : IPdfService
+{
+    private readonly AppDbContext _db = new();
+
+    public Task<List<PdfInfo>> GetAllAsync() => _db.GetAllAsync();
+
+    public Task AddAsync(PdfInfo pdf) => _db.AddAsync(pdf);
+
+    public Task DeleteAsync(PdfInfo pdf) => _db.DeleteAsync(pdf);
+
+    public Task UpdateAnnotationsAsync(PdfInfo pdf, string annotationJson)
+    {
+        pdf.AnnotationJson = annotationJson;
+        return _db.UpdateAsync(pdf);
+    }
+
+    public Task<PdfInfo?> GetByIdAsync(int id) => _db.GetByIdAsync(id);
+}

@@ -1,0 +1,9 @@
+namespace MauiMusikk;
+
+public partial class AppShell : Shell
+{
+    public AppShell()
+    {
+        InitializeComponent();
+    }
+}
