@@ -202,7 +202,7 @@ namespace MauiMusikk.Data
                 string encodedQuery = Uri.EscapeDataString(searchQuery);
 
                 // Jamendo API endpoint with your client ID
-                string apiUrl = $"https://api.jamendo.com/v3.0/tracks/?client_id=YOUR_JAMENDO_CLIENT_ID&format=jsonpretty&limit=5&search={encodedQuery}&audioformat=mp31";
+                string apiUrl = $"{Environment.GetEnvironmentVariable("JAMENDO_API_URL") ?? "https://api.jamendo.com"}/v3.0/tracks/?client_id=YOUR_JAMENDO_CLIENT_ID&format=jsonpretty&limit=5&search={encodedQuery}&audioformat=mp31";
 
                 using (var httpClient = new HttpClient())
                 {
@@ -232,7 +232,7 @@ namespace MauiMusikk.Data
 
                     // Fallback: Try legacy CDN URL
                     string fileName = $"{Uri.EscapeDataString(trackName)}_{Uri.EscapeDataString(artistName)}.mp3";
-                    string fallbackUrl = $"https://prod-1.storage.jamendo.com/download/track/{fileName}";
+                    string fallbackUrl = $"{Environment.GetEnvironmentVariable("JAMENDO_STORAGE_URL") ?? "https://prod-1.storage.jamendo.com"}/download/track/{fileName}";
 
                     return await DownloadFromUrlAsync(fallbackUrl, trackName, artistName);
                 }

@@ -11,8 +11,8 @@ public partial class PdfNedlastningPage2 : ContentPage
     private readonly HttpClient _http = new();
     private readonly AppDbContext _db = new AppDbContext();
 
-    private const string BaseUrl = "https://musikkarkiv.example/files/Musikk/";
-    private const string JsonUrl = "https://musikkarkiv.example/api/pdf/list";
+    private static string BaseUrl => (Environment.GetEnvironmentVariable("MUSIKKARKIV_URL") ?? "https://musikkarkiv.example") + "/files/Musikk/";
+    private static string JsonUrl => (Environment.GetEnvironmentVariable("MUSIKKARKIV_URL") ?? "https://musikkarkiv.example") + "/api/pdf/list";
 
     private List<PdfInfo> originalList = new();
     ObservableCollection<PdfInfo> filteredList = new();

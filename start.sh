@@ -1,0 +1,13 @@
+#!/usr/bin/env bash
+# Starts MauiMusikk in the console host, with the stand-in server serving FOLDER (default: the current
+# folder) as the music archive and as Jamendo on 127.0.0.1:$PORT (default 5080); the server stops with the host.
+set -e
+mappe=$(realpath "${1:-.}")
+cd "$(dirname "$0")"
+dotnet build stubs/Server -nologo -v q -clp:ErrorsOnly >&2
+dotnet build stubs/Host -nologo -v q -clp:ErrorsOnly >&2
+port=${PORT:-5080}
+dotnet stubs/Server/bin/Debug/net10.0/MauiMusikk.Server.dll "$mappe" "$port" >&2 &
+trap "kill $!" EXIT
+export MUSIKKARKIV_URL=http://127.0.0.1:$port JAMENDO_API_URL=http://127.0.0.1:$port JAMENDO_STORAGE_URL=http://127.0.0.1:$port
+dotnet stubs/Host/bin/Debug/net10.0/MauiMusikk.Host.dll
