@@ -100,6 +100,7 @@ public partial class PdfViewerPage : ContentPage
             {
                 string jsonString = await reader.ReadToEndAsync();
                 
+                _pdf = await _db.GetByIdAsync(_pdfId) ?? _pdf; // ny rad, så lagret noteadm ikke skrives over
                 _pdf.AnnotationJson = jsonString;
                     
                 await _db.UpdateAsync(_pdf);
