@@ -46,7 +46,7 @@ namespace MauiMusikk.Server
 
         void Svar(HttpListenerContext forespørsel)
         {
-            var sti = Uri.UnescapeDataString(forespørsel.Request.Url!.AbsolutePath);
+            var sti = Uri.UnescapeDataString(forespørsel.Request.Url.AbsolutePath);
             var svar = sti switch
             {
                 "/api/pdf/list" => JsonSerializer.SerializeToUtf8Bytes(Filer("*.pdf")),
@@ -63,7 +63,7 @@ namespace MauiMusikk.Server
             forespørsel.Response.Close();
         }
 
-        IEnumerable<string> Filer(string mønster) => Directory.GetFiles(_mappe, mønster).Select(Path.GetFileName).Order()!;
+        IEnumerable<string> Filer(string mønster) => Directory.GetFiles(_mappe, mønster).Select(Path.GetFileName).Order();
 
         IEnumerable<object> Spor(string søk) => Filer("*.mp3")
             .Where(fil => søk.Split(' ', StringSplitOptions.RemoveEmptyEntries).All(ord => fil.Contains(ord, StringComparison.OrdinalIgnoreCase)))
