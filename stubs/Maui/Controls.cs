@@ -79,9 +79,8 @@ public class Button : View
     public void SendClicked() => Clicked?.Invoke(this, EventArgs.Empty);
 }
 
-public class TextChangedEventArgs(string oldTextValue, string newTextValue) : EventArgs
+public class TextChangedEventArgs(string newTextValue) : EventArgs
 {
-    public string OldTextValue => oldTextValue;
     public string NewTextValue => newTextValue;
 }
 
@@ -95,10 +94,10 @@ public class InputView : View
         get => _text;
         set
         {
-            var gammel = _text;
+            if (_text == value)
+                return;
             _text = value;
-            if (gammel != value)
-                TextChanged?.Invoke(this, new TextChangedEventArgs(gammel, value));
+            TextChanged?.Invoke(this, new TextChangedEventArgs(value));
         }
     }
 }

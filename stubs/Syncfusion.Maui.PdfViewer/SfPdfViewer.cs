@@ -8,7 +8,7 @@ using Microsoft.Maui.Hosting;
 
 namespace Syncfusion.Maui.PdfViewer
 {
-    public enum AnnotationDataFormat { XFdf, Json }
+    public enum AnnotationDataFormat { Json }
 
     public class SfPdfViewer : View
     {
