@@ -2,7 +2,6 @@ using System.Collections.ObjectModel;
 using MauiMusikk.Data;
 using MauiMusikk.Models;
 using MauiMusikk.Services;
-using MauiMusikk.Data; // inneholder SqliteService
 using Microsoft.Maui.Controls;
 
 namespace MauiMusikk.Pages;
