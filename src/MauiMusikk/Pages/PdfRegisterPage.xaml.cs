@@ -56,8 +56,7 @@ public partial class PdfRegisterPage : ContentPage
             {
                 _filnavn = result.FileName;
                 filnavnLabel.Text = _filnavn;
-                string fil=Path.GetFileNameWithoutExtension(_filnavn);
-                tittelEntry.Text=fil;
+                tittelEntry.Text = Path.GetFileNameWithoutExtension(_filnavn);
                 using var stream = await result.OpenReadAsync();
                 using var ms = new MemoryStream();
                 await stream.CopyToAsync(ms);
